@@ -117,7 +117,7 @@ using ProgressForm;
 	/// <summary>
 	/// UKTJ XML Rajamerkki element 
 	/// </summary>
-	internal sealed class Rajamerkki
+	internal sealed partial class Rajamerkki
 	{
 		/// <summary>
 		/// UKTJ numerotieto element, internal use
@@ -557,6 +557,7 @@ using ProgressForm;
 			{
 				Rajamerkki rajamerkki = ReadRajamerkkiFromDWG(objIds->at(i));
 				ExportToXml(rajamerkki);
+				Common.progress.Increment(1);
 			}
 		}
 
@@ -567,6 +568,7 @@ using ProgressForm;
 				Kiinteistoraja raja = new Kiinteistoraja();
 				raja.FromDrawing(objIds->at(i));
 				ExportToXml(raja);
+				Common.progress.Increment(1);
 			}
 		}
 
@@ -592,7 +594,7 @@ using ProgressForm;
 
 			// Holds ten placeholders, {0} to {9}, matched by position to formatString.
 			String str = 
-				"Kirjoitettu: \n o Rekisteriyksiköt: {0} kpl (hylätty {1} kpl\n" +
+				"Kirjoitettu: \n o Rekisteriyksiköt: {0} kpl (hylätty {1} kpl)\n" +
 				"     o Rajamerkit: {2} kpl (hylätty {3} kpl)\n" +
 				"     o Kiinteistörajat: {4} kpl (hylätty {5} kpl)\n" +
 				" o Kaavoitetut alueet: {6} kpl (hylätty {7} kpl)\n" +

@@ -7,6 +7,15 @@ using System.Xml;
 
 internal partial class Module1
 {
+    internal static bool ben;
+    internal static int bxq;
+    internal static int g_bDebugSelector;
+
+    /// <summary>
+    /// The gcroot slot that holds Common.NumFmt's NumberFormatInfo; fom frees it at exit.
+    /// </summary>
+    internal static mo numFmtRoot;
+
     internal static void InitDebugSelector()
     {
         IsDeveloper();
@@ -27,6 +36,15 @@ internal partial class Module1
         return left != right ? 1 : 0;
     }
 
+    /// <summary>
+    /// Compares two 16-byte records by their first 64-bit half, then by the second.
+    /// </summary>
+    internal static unsafe int CompareInt128(void* va, void* vb)
+    {
+        int result = CompareInt64(va, vb);
+        return result != 0 ? result : CompareInt64((long*)va + 1, (long*)vb + 1);
+    }
+
     internal static unsafe int Compare(long* left, long* right)
     {
         if (*left == *right)
@@ -35,20 +53,20 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Median of three by the eck ordering, used to pick a pivot. When two arguments compare equal,
+    /// Median of three by the CompareInt128 ordering, used to pick a pivot. When two arguments compare equal,
     /// one of them is returned.
     /// </summary>
     internal static unsafe VidLib.cb* Median(VidLib.cb* a, VidLib.cb* b, VidLib.cb* c)
     {
-        if (eck(a, b) < 0)
+        if (CompareInt128(a, b) < 0)
         {
-            if (eck(b, c) < 0)
+            if (CompareInt128(b, c) < 0)
                 return b;
-            return eck(a, c) < 0 ? c : a;
+            return CompareInt128(a, c) < 0 ? c : a;
         }
-        if (eck(a, c) < 0)
+        if (CompareInt128(a, c) < 0)
             return a;
-        return eck(b, c) < 0 ? c : b;
+        return CompareInt128(b, c) < 0 ? c : b;
     }
 
     /// <summary>
@@ -66,15 +84,15 @@ internal partial class Module1
     /// </summary>
     internal static unsafe VidLib.SelectorObject.XrefRef** Median(VidLib.fc* e, VidLib.SelectorObject.XrefRef** a, VidLib.SelectorObject.XrefRef** b, VidLib.SelectorObject.XrefRef** c)
     {
-        if (eey(*(long*)a, *(long*)b) < 0)
+        if (CompareInt64(a, b) < 0)
         {
-            if (eey(*(long*)b, *(long*)c) < 0)
+            if (CompareInt64(b, c) < 0)
                 return b;
-            return eey(*(long*)a, *(long*)c) < 0 ? c : a;
+            return CompareInt64(a, c) < 0 ? c : a;
         }
-        if (eey(*(long*)a, *(long*)c) < 0)
+        if (CompareInt64(a, c) < 0)
             return a;
-        return eey(*(long*)b, *(long*)c) < 0 ? c : b;
+        return CompareInt64(b, c) < 0 ? c : b;
     }
 
     internal static unsafe uint HashItem(VidLib.SelectorObject.XrefRef* item)
@@ -85,15 +103,15 @@ internal partial class Module1
 
     internal static unsafe VidLib.cd* Median(VidLib.cd* a, VidLib.cd* b, VidLib.cd* c)
     {
-        if (ehc(a, b) < 0)
+        if (CompareInt128(a, b) < 0)
         {
-            if (ehc(b, c) < 0)
+            if (CompareInt128(b, c) < 0)
                 return b;
-            return ehc(a, c) < 0 ? c : a;
+            return CompareInt128(a, c) < 0 ? c : a;
         }
-        if (ehc(a, c) < 0)
+        if (CompareInt128(a, c) < 0)
             return a;
-        return ehc(b, c) < 0 ? c : b;
+        return CompareInt128(b, c) < 0 ? c : b;
     }
 
     internal static unsafe uint HashItem(VidLib.cd* item)
@@ -103,15 +121,15 @@ internal partial class Module1
 
     internal static unsafe VidLib.cc* Median(VidLib.cc* a, VidLib.cc* b, VidLib.cc* c)
     {
-        if (ejk(a, b) < 0)
+        if (CompareInt128(a, b) < 0)
         {
-            if (ejk(b, c) < 0)
+            if (CompareInt128(b, c) < 0)
                 return b;
-            return ejk(a, c) < 0 ? c : a;
+            return CompareInt128(a, c) < 0 ? c : a;
         }
-        if (ejk(a, c) < 0)
+        if (CompareInt128(a, c) < 0)
             return a;
-        return ejk(b, c) < 0 ? c : b;
+        return CompareInt128(b, c) < 0 ? c : b;
     }
 
     internal static unsafe uint HashItem(VidLib.cc* item)
@@ -121,15 +139,15 @@ internal partial class Module1
 
     internal static unsafe AcDbEntity** Median(AcDbEntity** a, AcDbEntity** b, AcDbEntity** c)
     {
-        if (elv(a, b) < 0)
+        if (CompareInt64(a, b) < 0)
         {
-            if (elv(b, c) < 0)
+            if (CompareInt64(b, c) < 0)
                 return b;
-            return elv(a, c) < 0 ? c : a;
+            return CompareInt64(a, c) < 0 ? c : a;
         }
-        if (elv(a, c) < 0)
+        if (CompareInt64(a, c) < 0)
             return a;
-        return elv(b, c) < 0 ? c : b;
+        return CompareInt64(b, c) < 0 ? c : b;
     }
 
     internal static unsafe uint HashItem(AcDbEntity** item)
@@ -141,15 +159,15 @@ internal partial class Module1
 
     internal static unsafe VidLib.PolyLine** Median(VidLib.gx* e, VidLib.PolyLine** a, VidLib.PolyLine** b, VidLib.PolyLine** c)
     {
-        if (eoc(*(long*)a, *(long*)b) < 0)
+        if (CompareInt64(a, b) < 0)
         {
-            if (eoc(*(long*)b, *(long*)c) < 0)
+            if (CompareInt64(b, c) < 0)
                 return b;
-            return eoc(*(long*)a, *(long*)c) < 0 ? c : a;
+            return CompareInt64(a, c) < 0 ? c : a;
         }
-        if (eoc(*(long*)a, *(long*)c) < 0)
+        if (CompareInt64(a, c) < 0)
             return a;
-        return eoc(*(long*)b, *(long*)c) < 0 ? c : b;
+        return CompareInt64(b, c) < 0 ? c : b;
     }
 
     internal static unsafe VidLib.Point3d* Assign(VidLib.Point3d* a, double _x, double _y, double _z)
@@ -171,15 +189,15 @@ internal partial class Module1
 
     internal static unsafe VidLib.Point3d** Median(VidLib.hq* e, VidLib.Point3d** a, VidLib.Point3d** b, VidLib.Point3d** c)
     {
-        if (eqw(*(long*)a, *(long*)b) < 0)
+        if (CompareInt64(a, b) < 0)
         {
-            if (eqw(*(long*)b, *(long*)c) < 0)
+            if (CompareInt64(b, c) < 0)
                 return b;
-            return eqw(*(long*)a, *(long*)c) < 0 ? c : a;
+            return CompareInt64(a, c) < 0 ? c : a;
         }
-        if (eqw(*(long*)a, *(long*)c) < 0)
+        if (CompareInt64(a, c) < 0)
             return a;
-        return eqw(*(long*)b, *(long*)c) < 0 ? c : b;
+        return CompareInt64(b, c) < 0 ? c : b;
     }
 
     internal static unsafe uint HashItem(VidLib.Point3d* item)
@@ -194,15 +212,15 @@ internal partial class Module1
 
     internal static unsafe AcRxClass** Median(AcRxClass** a, AcRxClass** b, AcRxClass** c)
     {
-        if (evn(a, b) < 0)
+        if (CompareInt64(a, b) < 0)
         {
-            if (evn(b, c) < 0)
+            if (CompareInt64(b, c) < 0)
                 return b;
-            return evn(a, c) < 0 ? c : a;
+            return CompareInt64(a, c) < 0 ? c : a;
         }
-        if (evn(a, c) < 0)
+        if (CompareInt64(a, c) < 0)
             return a;
-        return evn(b, c) < 0 ? c : b;
+        return CompareInt64(b, c) < 0 ? c : b;
     }
 
     internal static unsafe uint HashItem(AcRxClass** item)
@@ -212,15 +230,15 @@ internal partial class Module1
 
     internal static unsafe VidLib.be** Median(VidLib.iq* e, VidLib.be** a, VidLib.be** b, VidLib.be** c)
     {
-        if (exs(*(long*)a, *(long*)b) < 0)
+        if (CompareInt64(a, b) < 0)
         {
-            if (exs(*(long*)b, *(long*)c) < 0)
+            if (CompareInt64(b, c) < 0)
                 return b;
-            return exs(*(long*)a, *(long*)c) < 0 ? c : a;
+            return CompareInt64(a, c) < 0 ? c : a;
         }
-        if (exs(*(long*)a, *(long*)c) < 0)
+        if (CompareInt64(a, c) < 0)
             return a;
-        return exs(*(long*)b, *(long*)c) < 0 ? c : b;
+        return CompareInt64(b, c) < 0 ? c : b;
     }
 
     /// <summary>
@@ -242,15 +260,15 @@ internal partial class Module1
 
     internal static unsafe long* Median(long* a, long* b, long* c)
     {
-        if (fab(a, b) < 0)
+        if (Compare(a, b) < 0)
         {
-            if (fab(b, c) < 0)
+            if (Compare(b, c) < 0)
                 return b;
-            return fab(a, c) < 0 ? c : a;
+            return Compare(a, c) < 0 ? c : a;
         }
-        if (fab(a, c) < 0)
+        if (Compare(a, c) < 0)
             return a;
-        return fab(b, c) < 0 ? c : b;
+        return Compare(b, c) < 0 ? c : b;
     }
 
     internal static unsafe uint HashItem(long* item)
@@ -260,15 +278,15 @@ internal partial class Module1
 
     internal static unsafe AcDbObjectId* Median(AcDbObjectId* a, AcDbObjectId* b, AcDbObjectId* c)
     {
-        if (fcd(a, b) < 0)
+        if (CompareInt64(a, b) < 0)
         {
-            if (fcd(b, c) < 0)
+            if (CompareInt64(b, c) < 0)
                 return b;
-            return fcd(a, c) < 0 ? c : a;
+            return CompareInt64(a, c) < 0 ? c : a;
         }
-        if (fcd(a, c) < 0)
+        if (CompareInt64(a, c) < 0)
             return a;
-        return fcd(b, c) < 0 ? c : b;
+        return CompareInt64(b, c) < 0 ? c : b;
     }
 
     internal static unsafe void DestroyVidExpInternal(VidLib.VidExpInternal* a)
@@ -283,6 +301,11 @@ internal partial class Module1
     {
     }
 
+    internal static unsafe void @delete(void* pointer)
+    {
+        free(pointer);
+    }
+
     internal static unsafe uint HashItem(AcDbObjectId* item)
     {
         return gjq((byte*)item, 8u);
@@ -290,12 +313,12 @@ internal partial class Module1
 
     internal static unsafe void TogglePriority(ulong hparam, ulong lparam, VidLib.CDynDialogItemEx* cdl)
     {
-        // Starts at zero, and is bitwise inverted to all ones when ben is false, so the value
-        // passed to SetPriorityClass alternates between 0 and 0xFFFFFFFF on each call.
-        int priorityClass = 0;
+        // NORMAL_PRIORITY_CLASS (0x20) when ben is true, IDLE_PRIORITY_CLASS (0x40) when it is
+        // false, so the process alternates between idle and normal priority on each call.
+        uint priorityClass = 0x20;
         if (!ben)
-            priorityClass = ~priorityClass;
-        SetPriorityClass(GetCurrentProcess(), (uint)priorityClass);
+            priorityClass = 0x40;
+        SetPriorityClass(GetCurrentProcess(), priorityClass);
         // The flag flips after the call whether or not SetPriorityClass succeeded, so the next
         // call always sends the other value.
         ben = !ben;
@@ -308,15 +331,15 @@ internal partial class Module1
 
     internal static unsafe VidLib.bv* Median(VidLib.bv* a, VidLib.bv* b, VidLib.bv* c)
     {
-        if (fhc(a, b) < 0)
+        if (CompareInt128(a, b) < 0)
         {
-            if (fhc(b, c) < 0)
+            if (CompareInt128(b, c) < 0)
                 return b;
-            return fhc(a, c) < 0 ? c : a;
+            return CompareInt128(a, c) < 0 ? c : a;
         }
-        if (fhc(a, c) < 0)
+        if (CompareInt128(a, c) < 0)
             return a;
-        return fhc(b, c) < 0 ? c : b;
+        return CompareInt128(b, c) < 0 ? c : b;
     }
 
     internal static unsafe void DestroyObject(CObject* a)
@@ -399,15 +422,15 @@ internal partial class Module1
 
     internal static unsafe double* Median(double* a, double* b, double* c)
     {
-        if (fmi(a, b) < 0)
+        if (Compare(a, b) < 0)
         {
-            if (fmi(b, c) < 0)
+            if (Compare(b, c) < 0)
                 return b;
-            return fmi(a, c) < 0 ? c : a;
+            return Compare(a, c) < 0 ? c : a;
         }
-        if (fmi(a, c) < 0)
+        if (Compare(a, c) < 0)
             return a;
-        return fmi(b, c) < 0 ? c : b;
+        return Compare(b, c) < 0 ? c : b;
     }
 
     internal static unsafe uint HashItem(double* item)
@@ -537,6 +560,16 @@ internal partial class Module1
     internal static unsafe char* wmemmove(char* _S1, char* _S2, ulong _N)
     {
         return (char*)memmove(_S1, _S2, _N * 2ul);
+    }
+
+    /// <summary>
+    /// The exit function that RegisterExitHandler registers: frees the NumberFormatInfo slot.
+    /// </summary>
+    internal static unsafe void fom()
+    {
+        fixed (mo* slot = &numFmtRoot)
+            if (*(long*)slot != 0L)
+                FreeRoot(slot);
     }
 
     internal static unsafe void RegisterExitHandler()
@@ -707,9 +740,8 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U2)]
     internal static char ToWideChar(sbyte c)
     {
-        // Sign extension applies, so a byte of 0x80 or above becomes a char in U+FF80..U+FFFF and
-        // not Latin-1.
-        return (char)c;
+        // Read as an unsigned byte, so a byte of 0x80 or above becomes the Latin-1 char U+0080..U+00FF.
+        return (char)(byte)c;
     }
 
     internal static unsafe char* CStr(VidLib.be* a)
@@ -781,15 +813,15 @@ internal partial class Module1
 
     internal static unsafe char* Median(char* a, char* b, char* c)
     {
-        if (ftp(a, b) < 0)
+        if (Compare(a, b) < 0)
         {
-            if (ftp(b, c) < 0)
+            if (Compare(b, c) < 0)
                 return b;
-            return ftp(a, c) < 0 ? c : a;
+            return Compare(a, c) < 0 ? c : a;
         }
-        if (ftp(a, c) < 0)
+        if (Compare(a, c) < 0)
             return a;
-        return ftp(b, c) < 0 ? c : b;
+        return Compare(b, c) < 0 ? c : b;
     }
 
     internal static unsafe uint HashItem(char* item)
@@ -800,15 +832,15 @@ internal partial class Module1
 
     internal static unsafe sbyte* Median(sbyte* a, sbyte* b, sbyte* c)
     {
-        if (fvo(a, b) < 0)
+        if (Compare(a, b) < 0)
         {
-            if (fvo(b, c) < 0)
+            if (Compare(b, c) < 0)
                 return b;
-            return fvo(a, c) < 0 ? c : a;
+            return Compare(a, c) < 0 ? c : a;
         }
-        if (fvo(a, c) < 0)
+        if (Compare(a, c) < 0)
             return a;
-        return fvo(b, c) < 0 ? c : b;
+        return Compare(b, c) < 0 ? c : b;
     }
 
     internal static unsafe uint HashItem(sbyte* item)
@@ -832,15 +864,15 @@ internal partial class Module1
 
     internal static unsafe int* Median(int* a, int* b, int* c)
     {
-        if (fyu(a, b) < 0)
+        if (Compare(a, b) < 0)
         {
-            if (fyu(b, c) < 0)
+            if (Compare(b, c) < 0)
                 return b;
-            return fyu(a, c) < 0 ? c : a;
+            return Compare(a, c) < 0 ? c : a;
         }
-        if (fyu(a, c) < 0)
+        if (Compare(a, c) < 0)
             return a;
-        return fyu(b, c) < 0 ? c : b;
+        return Compare(b, c) < 0 ? c : b;
     }
 
     internal static unsafe uint HashItem(int* item)
@@ -848,3 +880,10 @@ internal partial class Module1
         return gjq((byte*)item, 4u);
     }
 }
+
+/// <summary>gcroot slots: each holds the GCHandle of one managed object as a long.</summary>
+internal struct mo { long handle; }
+internal struct mt { long handle; }
+internal struct mu { long handle; }
+internal struct px { long handle; }
+internal struct mn { long handle; }
