@@ -161,6 +161,6 @@ using System.Xml;
 
 		public void AppendToLog(String text, Severity severity)
 		{
-			File.AppendAllText(fileName, String.Format("{0:yyyy-MM-dd HH:mm:ss} {1}: {2}{3}", DateTime.Now, severity, text, Environment.NewLine));
+			File.AppendAllText(fileName, String.Format(CultureInfo.InvariantCulture, "{0:yyyy-MM-dd HH:mm:ss} {1}: {2}{3}", DateTime.Now, severity, text, Environment.NewLine));
 		}
 	}

@@ -1,5 +1,5 @@
 // Stand-in for the C runtime (msvcrt) functions that Module1 imports: memory, character classes,
-// wide-char formatting and exit functions, done with .NET.
+// wide-char formatting and exit functions, done in C#.
 using System;
 using System.Runtime.InteropServices;
 using System.Text;
@@ -18,7 +18,13 @@ internal partial class Module1
 
     internal static unsafe void* memmove(void* dst, void* src, ulong size)
     {
-        Buffer.MemoryCopy(src, dst, size, size);
+        byte* to = (byte*)dst, from = (byte*)src;
+        if (to < from)
+            for (ulong i = 0; i < size; i++)
+                to[i] = from[i];
+        else
+            for (ulong i = size; i-- > 0;)
+                to[i] = from[i];
         return dst;
     }
 
