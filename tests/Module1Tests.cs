@@ -154,6 +154,7 @@ public unsafe class Module1Tests
             *(char**)args = abc;
             *(int*)(args + 1) = -42;
             *(double*)(args + 2) = 2.5;
+            // "abc=-42 2.500000%" cut to the 11 chars that fit before the closing 0.
             char* output = stackalloc char[12];
             Assert.Equal(11, Module1.FormatV(output, 12, format, (sbyte*)args));
             Assert.Equal("abc=-42 2.5", new string(output));
