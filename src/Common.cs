@@ -165,62 +165,55 @@ using ProgressForm;
 
 			root.AppendChild(rajamerkkiXml);
 			
-			XmlElement elem1bXml = xmlDoc.CreateElement(null, rajamerkkilajiStr, Common.xmlNs);
-			String str2 = this.ConvWorker(rajamerkkilajiStr);
-			elem1bXml.InnerText = str2;
-			rajamerkkiXml.AppendChild(elem1bXml);
-			XmlElement elem11Xml;
+			XmlElement rajamerkkilajiXml = xmlDoc.CreateElement(null, rajamerkkilajiStr, Common.xmlNs);
+			rajamerkkilajiXml.InnerText = this.ConvWorker(rajamerkkilajiStr);
+			rajamerkkiXml.AppendChild(rajamerkkilajiXml);
 
 			if (numero.text != null)
 			{
-				elem11Xml = xmlDoc.CreateElement(null, numeroStr, Common.xmlNs);
-				elem11Xml.InnerText = numero.text;
-				XmlAttribute att11 = elem11Xml.SetAttributeNode("siirtymaP", "");
-				att11.Value = numero.siirtymaP.ToString(Common.NumFmt());
-				XmlAttribute att12 = elem11Xml.SetAttributeNode("siirtymaI", "");
-				att12.Value = numero.siirtymaI.ToString(Common.NumFmt());
-				rajamerkkiXml.AppendChild(elem11Xml);
+				XmlElement numeroXml = xmlDoc.CreateElement(null, numeroStr, Common.xmlNs);
+				numeroXml.InnerText = numero.text;
+				XmlAttribute siirtymaPAtt = numeroXml.SetAttributeNode("siirtymaP", "");
+				siirtymaPAtt.Value = numero.siirtymaP.ToString(Common.NumFmt());
+				XmlAttribute siirtymaIAtt = numeroXml.SetAttributeNode("siirtymaI", "");
+				siirtymaIAtt.Value = numero.siirtymaI.ToString(Common.NumFmt());
+				rajamerkkiXml.AppendChild(numeroXml);
 			}
 
 			// Each optional child is written only when a non-empty value exists. Children appear
 			// in the output in the order of these blocks.
 			if (ConvWorker(tasosijaintitarkkuusStr) != null)
 			{
-				XmlElement elem19Xml = xmlDoc.CreateElement(null, tasosijaintitarkkuusStr, Common.xmlNs);
-				String str1a = this.ConvWorker(tasosijaintitarkkuusStr);
-				elem19Xml.InnerText = str1a;
-				rajamerkkiXml.AppendChild(elem19Xml);
+				XmlElement tasosijaintitarkkuusXml = xmlDoc.CreateElement(null, tasosijaintitarkkuusStr, Common.xmlNs);
+				tasosijaintitarkkuusXml.InnerText = this.ConvWorker(tasosijaintitarkkuusStr);
+				rajamerkkiXml.AppendChild(tasosijaintitarkkuusXml);
 			}
 
 			if (ConvWorker(rakenneStr)  != null)
 			{
-				XmlElement elem23Xml = xmlDoc.CreateElement(null, rakenneStr, Common.xmlNs);
-				String str37 = this.ConvWorker(rakenneStr);
-				elem23Xml.InnerText = str37;
-				rajamerkkiXml.AppendChild(elem23Xml);
+				XmlElement rakenneXml = xmlDoc.CreateElement(null, rakenneStr, Common.xmlNs);
+				rakenneXml.InnerText = this.ConvWorker(rakenneStr);
+				rajamerkkiXml.AppendChild(rakenneXml);
 			}
 
 			if (ConvWorker(lahdeaineistoStr) != null)
 			{
-				XmlElement elem2bXml = xmlDoc.CreateElement(null, lahdeaineistoStr, Common.xmlNs);
-				String str2f = this.ConvWorker(lahdeaineistoStr);
-				elem2bXml.InnerText = str2f;
-				rajamerkkiXml.AppendChild(elem2bXml);
+				XmlElement lahdeaineistoXml = xmlDoc.CreateElement(null, lahdeaineistoStr, Common.xmlNs);
+				lahdeaineistoXml.InnerText = this.ConvWorker(lahdeaineistoStr);
+				rajamerkkiXml.AppendChild(lahdeaineistoXml);
 			}
 
 			if (ConvWorker(suhdeMaanpintaanStr) != null)
 			{
-				XmlElement elem31Xml = xmlDoc.CreateElement(null, suhdeMaanpintaanStr, Common.xmlNs);
-				String str27 = this.ConvWorker(suhdeMaanpintaanStr);
-				elem31Xml.InnerText = str27;
-				rajamerkkiXml.AppendChild(elem31Xml);
+				XmlElement suhdeMaanpintaanXml = xmlDoc.CreateElement(null, suhdeMaanpintaanStr, Common.xmlNs);
+				suhdeMaanpintaanXml.InnerText = this.ConvWorker(suhdeMaanpintaanStr);
+				rajamerkkiXml.AppendChild(suhdeMaanpintaanXml);
 			}
 
 			if (ConvWorker(olemassaoloStr) != null)
 			{
 				XmlElement olemassaoloXml = xmlDoc.CreateElement(null, olemassaoloStr, Common.xmlNs);
-				String str2c = this.ConvWorker(olemassaoloStr);
-				olemassaoloXml.InnerText = str2c;
+				olemassaoloXml.InnerText = this.ConvWorker(olemassaoloStr);
 				rajamerkkiXml.AppendChild(olemassaoloXml);
 			}
 
