@@ -7,12 +7,13 @@ using System.Xml;
 
 internal partial class Module1
 {
-    internal static bool ben;
-    internal static int bxq;
+    internal static bool priorityLowered;
+    internal static int crashHandlerDepth;
     internal static int g_bDebugSelector;
 
     /// <summary>
-    /// The gcroot slot that holds Common.NumFmt's NumberFormatInfo; fom frees it at exit.
+    /// The gcroot slot that holds Common.NumFmt's NumberFormatInfo; FreeNumFmtRoot frees it at
+    /// exit.
     /// </summary>
     internal static mo numFmtRoot;
 
@@ -172,18 +173,18 @@ internal partial class Module1
 
     internal static unsafe VidLib.Point3d* Assign(VidLib.Point3d* a, double _x, double _y, double _z)
     {
-        gnw((AcGePoint3d*)a, _x, _y, _z);
+        SetPoint((AcGePoint3d*)a, _x, _y, _z);
         return a;
     }
 
     internal static unsafe int TestPoint(VidLib.eh* a, VidLib.Point3d* p)
     {
-        return eoz(a, p, false);
+        return PointInOutline(a, p, false);
     }
 
     internal static unsafe VidLib.Point3d* Assign(VidLib.Point3d* a, VidLib.Point3d* other)
     {
-        gnw((AcGePoint3d*)a, (AcGePoint3d*)other);
+        SetPoint((AcGePoint3d*)a, (AcGePoint3d*)other);
         return a;
     }
 
@@ -242,14 +243,14 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Assigning an object to itself returns at once, so eys never gets a source that overlaps its
+    /// Assigning an object to itself returns at once, so WideAssign never gets a source that overlaps its
     /// destination.
     /// </summary>
     internal static unsafe VidLib.be* Assign(VidLib.be* a, VidLib.be* s)
     {
         if (s == a)
             return a;
-        eys((VidLib.cj*)a, (VidLib.cj*)s);
+        WideAssign((VidLib.cj*)a, (VidLib.cj*)s);
         return a;
     }
 
@@ -313,15 +314,15 @@ internal partial class Module1
 
     internal static unsafe void TogglePriority(ulong hparam, ulong lparam, VidLib.CDynDialogItemEx* cdl)
     {
-        // NORMAL_PRIORITY_CLASS (0x20) when ben is true, IDLE_PRIORITY_CLASS (0x40) when it is
-        // false, so the process alternates between idle and normal priority on each call.
+        // NORMAL_PRIORITY_CLASS (0x20) when priorityLowered is true, IDLE_PRIORITY_CLASS (0x40) when
+        // it is false, so the process alternates between idle and normal priority on each call.
         uint priorityClass = 0x20;
-        if (!ben)
+        if (!priorityLowered)
             priorityClass = 0x40;
         SetPriorityClass(GetCurrentProcess(), priorityClass);
         // The flag flips after the call whether or not SetPriorityClass succeeded, so the next
         // call always sends the other value.
-        ben = !ben;
+        priorityLowered = !priorityLowered;
     }
 
     internal static unsafe uint HashItem(VidLib.bv* item)
@@ -379,33 +380,33 @@ internal partial class Module1
 
     internal static unsafe void DestroyThread(VidLib.CDialogThread* a)
     {
-        gqn((CWinThread*)a);
+        DestroyWinThread((CWinThread*)a);
     }
 
     internal static unsafe AFX_MSGMAP* GetMessageMap(VidLib.CDynDialogEx* a)
     {
-        return fix();
+        return BaseMessageMap();
     }
 
     internal static unsafe CRuntimeClass* GetRuntimeClass()
     {
-        return gqe();
+        return BaseRuntimeClass();
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool WaitDialog(VidLib.CDynDialogEx** dlg, int timeout)
     {
-        // The first 8 bytes at dlg are read as the dialog handle. gqd is called only when that
+        // The first 8 bytes at dlg are read as the dialog handle. EndDialog is called only when that
         // handle is nonzero, and the wait happens in every case.
         ulong dialog = (ulong)(*(long*)dlg);
         if (dialog != 0ul)
-            gqd(dialog, 2);
-        return fjh(dlg, timeout, 0L);
+            EndDialog(dialog, 2);
+        return WaitForDialogEnd(dlg, timeout, 0L);
     }
 
     internal static unsafe int CreateDialog(CDialog* a, uint nIDTemplate, CWnd* pParentWnd)
     {
-        return fkp(a, (ulong)(ushort)nIDTemplate, pParentWnd);
+        return CreateModeless(a, (ulong)(ushort)nIDTemplate, pParentWnd);
     }
 
     /// <summary>
@@ -468,7 +469,7 @@ internal partial class Module1
 
     internal static unsafe VidLib.Point3d* Assign(VidLib.Point3d* a, AcGePoint3d* p)
     {
-        gnw((AcGePoint3d*)a, p);
+        SetPoint((AcGePoint3d*)a, p);
         return a;
     }
 
@@ -565,7 +566,7 @@ internal partial class Module1
     /// <summary>
     /// The exit function that RegisterExitHandler registers: frees the NumberFormatInfo slot.
     /// </summary>
-    internal static unsafe void fom()
+    internal static unsafe void FreeNumFmtRoot()
     {
         fixed (mo* slot = &numFmtRoot)
             if (*(long*)slot != 0L)
@@ -574,8 +575,8 @@ internal partial class Module1
 
     internal static unsafe void RegisterExitHandler()
     {
-        // Registers fom to run when the process or module exits.
-        _atexit_m((delegate*<void>)&fom);
+        // Registers FreeNumFmtRoot to run when the process or module exits.
+        _atexit_m((delegate*<void>)&FreeNumFmtRoot);
     }
 
     [SecurityCritical]
@@ -675,19 +676,19 @@ internal partial class Module1
     {
         // Calls to Enter and Leave must be paired. The counter tracks nesting depth, so an
         // unmatched Enter leaves it above zero.
-        bxq = bxq + 1;
+        crashHandlerDepth = crashHandlerDepth + 1;
         return a;
     }
 
     internal static unsafe void LeaveCrashHandler(VidLib.VidEnableCrashHandler* a)
     {
-        bxq = bxq - 1;
+        crashHandlerDepth = crashHandlerDepth - 1;
     }
 
     internal static unsafe AcDbObjectId* InitObjectId(AcDbObjectId* a, d.eg* input)
     {
-        gmn(a);
-        gmw(a, (long*)input);
+        SetNull(a);
+        SetFromOldId(a, (long*)input);
         return a;
     }
 
@@ -700,16 +701,16 @@ internal partial class Module1
     {
         // This check on the boundary and four points is made first, and a true result rejects the
         // rectangle before any corner is tested.
-        if (fqg(boundary, pt, 4))
+        if (OutlineCrossesBoundary(boundary, pt, 4))
             return false;
         // Each of the four corners must be reported as inside (result 1) by the boundary test. The
         // pointer arithmetic assumes the corners are stored back to back, 24 bytes apart, matching
         // the 24-byte point size hashed elsewhere, so corner k sits at offset 24*k.
-        if (gbz(*(long*)boundary, *(long*)pt, false, true) == 1
-            && gbz(*(long*)boundary, *(long*)pt + 24L, false, true) == 1
-            && gbz(*(long*)boundary, *(long*)pt + 48L, false, true) == 1
-            && gbz(*(long*)boundary, *(long*)pt + 72L, false, true) == 1
-            && !fqh(boundary, pt, 3))
+        if (PointInPolyLine(*(long*)boundary, *(long*)pt, false, true) == 1
+            && PointInPolyLine(*(long*)boundary, *(long*)pt + 24L, false, true) == 1
+            && PointInPolyLine(*(long*)boundary, *(long*)pt + 48L, false, true) == 1
+            && PointInPolyLine(*(long*)boundary, *(long*)pt + 72L, false, true) == 1
+            && !BoundaryVertexInside(boundary, pt, 3))
         {
             return true;
         }
@@ -746,13 +747,13 @@ internal partial class Module1
 
     internal static unsafe char* CStr(VidLib.be* a)
     {
-        return frw(a);
+        return WideChars(a);
     }
 
     internal static unsafe VidLib.be* Append(VidLib.be* a, VidLib.be* other)
     {
         // -1 is passed as the length argument, presumably meaning the whole of other is appended.
-        frk((VidLib.cj*)a, (VidLib.cj*)other, -1);
+        WideAppend((VidLib.cj*)a, (VidLib.cj*)other, -1);
         return a;
     }
 
@@ -772,7 +773,7 @@ internal partial class Module1
     {
         // -1 is passed in the length position, presumably meaning the whole substring is searched
         // for, starting at startAt.
-        return fsh(a, substr, -1, startAt, caseSens);
+        return NarrowFindFrom(a, substr, -1, startAt, caseSens);
     }
 
     internal static unsafe int Compare(sbyte* left, sbyte* right)
@@ -786,22 +787,22 @@ internal partial class Module1
 
     internal static unsafe uint FindText(VidLib.be* a, char* c)
     {
-        return fuc((VidLib.cj*)a, c);
+        return WideFind((VidLib.cj*)a, c);
     }
 
     internal static unsafe int CompareText(VidLib.be* a, char* c)
     {
-        return fuf((VidLib.cj*)a, c);
+        return WideCompare((VidLib.cj*)a, c);
     }
 
     internal static unsafe uint FindText(VidLib.bz* a, sbyte* c)
     {
-        return fwc((VidLib.ni*)a, c);
+        return NarrowFind((VidLib.ni*)a, c);
     }
 
     internal static unsafe int CompareText(VidLib.bz* a, sbyte* c)
     {
-        return fwh((VidLib.ni*)a, c);
+        return NarrowCompare((VidLib.ni*)a, c);
     }
 
     internal static unsafe int CompareUnsigned(sbyte* left, sbyte* right)
@@ -852,7 +853,7 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool Accepts(VidLib.PolyArc* a, AcDbEntity* e)
     {
-        return fwt(e, true);
+        return IsCurve(e, true);
     }
 
     internal static unsafe int Compare(int* left, int* right)

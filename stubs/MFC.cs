@@ -29,23 +29,23 @@ internal partial class Module1
     static unsafe CRuntimeClass* dialogRuntimeClass = (CRuntimeClass*)malloc(1);
 
     /// <summary>CWinThread's destructor: the thread's handle is closed.</summary>
-    internal static unsafe void gqn(CWinThread* thread)
+    internal static unsafe void DestroyWinThread(CWinThread* thread)
     {
         thread->m_hThread = IntPtr.Zero;
     }
 
-    internal static unsafe AFX_MSGMAP* fix()
+    internal static unsafe AFX_MSGMAP* BaseMessageMap()
     {
         return dialogMessageMap;
     }
 
-    internal static unsafe CRuntimeClass* gqe()
+    internal static unsafe CRuntimeClass* BaseRuntimeClass()
     {
         return dialogRuntimeClass;
     }
 
     /// <summary>CDialog::Create: keeps the template and the parent; the dialog then runs.</summary>
-    internal static unsafe int fkp(CDialog* dialog, ulong templateId, CWnd* parent)
+    internal static unsafe int CreateModeless(CDialog* dialog, ulong templateId, CWnd* parent)
     {
         dialog->m_lpszTemplateName = templateId;
         dialog->m_pParentWnd = parent;
@@ -54,13 +54,13 @@ internal partial class Module1
     }
 
     /// <summary>EndDialog on the dialog at that address.</summary>
-    internal static unsafe void gqd(ulong dialog, int code)
+    internal static unsafe void EndDialog(ulong dialog, int code)
     {
         ((CDialog*)dialog)->m_nModalResult = code;
     }
 
     /// <summary>True once the dialog at *dlg has ended (or there is none), waiting at most timeout ms.</summary>
-    internal static unsafe bool fjh(VidLib.CDynDialogEx** dlg, int timeout, long reserved)
+    internal static unsafe bool WaitForDialogEnd(VidLib.CDynDialogEx** dlg, int timeout, long reserved)
     {
         Stopwatch waited = Stopwatch.StartNew();
         while (*dlg != null && ((CDialog*)*dlg)->m_nModalResult == -1)

@@ -57,7 +57,7 @@ internal unsafe struct AcMapTopoPolygon
             x += (a.x + b.x) * cross;
             y += (a.y + b.y) * cross;
         }
-        Module1.gnw(centroid, x / (6 * area), y / (6 * area), 0);
+        Module1.SetPoint(centroid, x / (6 * area), y / (6 * area), 0);
     }
 }
 
@@ -164,32 +164,32 @@ internal sealed unsafe class Drawing
 
 internal partial class Module1
 {
-    internal static unsafe void gnw(AcGePoint3d* p, double x, double y, double z)
+    internal static unsafe void SetPoint(AcGePoint3d* p, double x, double y, double z)
     {
         p->x = x;
         p->y = y;
         p->z = z;
     }
 
-    internal static unsafe void gnw(AcGePoint3d* p, AcGePoint3d* other)
+    internal static unsafe void SetPoint(AcGePoint3d* p, AcGePoint3d* other)
     {
         *p = *other;
     }
 
     /// <summary>The null id.</summary>
-    internal static unsafe void gmn(AcDbObjectId* id)
+    internal static unsafe void SetNull(AcDbObjectId* id)
     {
         id->handle = 0;
     }
 
     /// <summary>The id of a 64-bit old id.</summary>
-    internal static unsafe void gmw(AcDbObjectId* id, long* oldId)
+    internal static unsafe void SetFromOldId(AcDbObjectId* id, long* oldId)
     {
         id->handle = *oldId;
     }
 
     /// <summary>True when the entity is a curve; in this drawing, a polyline.</summary>
-    internal static unsafe bool fwt(AcDbEntity* e, bool allowArcs)
+    internal static unsafe bool IsCurve(AcDbEntity* e, bool allowArcs)
     {
         return e->id.entity().kind == "polyline";
     }

@@ -85,47 +85,47 @@ internal partial class Module1
         return new string(chars, 0, length, Encoding.GetEncoding(28591));
     }
 
-    internal static unsafe void eys(VidLib.cj* a, VidLib.cj* s)
+    internal static unsafe void WideAssign(VidLib.cj* a, VidLib.cj* s)
     {
         SetText(a, Text(s));
     }
 
-    internal static unsafe char* frw(VidLib.be* a)
+    internal static unsafe char* WideChars(VidLib.be* a)
     {
         if (a->str.chars == null)
             SetText(&a->str, "");
         return a->str.chars;
     }
 
-    internal static unsafe void frk(VidLib.cj* a, VidLib.cj* other, int length)
+    internal static unsafe void WideAppend(VidLib.cj* a, VidLib.cj* other, int length)
     {
         string tail = Text(other);
         SetText(a, Text(a) + (length < 0 ? tail : tail.Substring(0, length)));
     }
 
-    internal static unsafe uint fuc(VidLib.cj* a, char* text)
+    internal static unsafe uint WideFind(VidLib.cj* a, char* text)
     {
         return (uint)Text(a).IndexOf(new string(text), StringComparison.Ordinal);
     }
 
-    internal static unsafe int fuf(VidLib.cj* a, char* text)
+    internal static unsafe int WideCompare(VidLib.cj* a, char* text)
     {
         return Math.Sign(string.CompareOrdinal(Text(a), new string(text)));
     }
 
-    internal static unsafe int fsh(VidLib.bz* s, VidLib.bz* sub, int length, int startAt, bool caseSens)
+    internal static unsafe int NarrowFindFrom(VidLib.bz* s, VidLib.bz* sub, int length, int startAt, bool caseSens)
     {
         string text = Latin1(sub->str.chars, sub->str.length);
         return Latin1(s->str.chars, s->str.length).IndexOf(length < 0 ? text : text.Substring(0, length), startAt,
             caseSens ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase);
     }
 
-    internal static unsafe uint fwc(VidLib.ni* a, sbyte* text)
+    internal static unsafe uint NarrowFind(VidLib.ni* a, sbyte* text)
     {
         return (uint)Latin1(a->chars, a->length).IndexOf(Latin1(text, -1), StringComparison.Ordinal);
     }
 
-    internal static unsafe int fwh(VidLib.ni* a, sbyte* text)
+    internal static unsafe int NarrowCompare(VidLib.ni* a, sbyte* text)
     {
         return Math.Sign(string.CompareOrdinal(Latin1(a->chars, a->length), Latin1(text, -1)));
     }
@@ -156,19 +156,19 @@ internal partial class Module1
         return Math.Sign((b->x - a->x) * (p->y - a->y) - (b->y - a->y) * (p->x - a->x));
     }
 
-    internal static unsafe int gbz(long polyline, long point, bool onEdgeCounts, bool closed)
+    internal static unsafe int PointInPolyLine(long polyline, long point, bool onEdgeCounts, bool closed)
     {
         VidLib.PolyLine* line = (VidLib.PolyLine*)polyline;
         return Inside(line->points, line->count, (VidLib.Point3d*)point, onEdgeCounts, closed);
     }
 
-    internal static unsafe int eoz(VidLib.eh* outline, VidLib.Point3d* p, bool onEdgeCounts)
+    internal static unsafe int PointInOutline(VidLib.eh* outline, VidLib.Point3d* p, bool onEdgeCounts)
     {
         return Inside(outline->points, outline->count, p, onEdgeCounts, true);
     }
 
     /// <summary>True when an edge of the closed n-point outline crosses an edge of the boundary.</summary>
-    internal static unsafe bool fqg(VidLib.PolyLine** boundary, VidLib.Point3d** points, int n)
+    internal static unsafe bool OutlineCrossesBoundary(VidLib.PolyLine** boundary, VidLib.Point3d** points, int n)
     {
         VidLib.PolyLine* line = *boundary;
         for (int i = 0; i < n; i++)
@@ -183,7 +183,7 @@ internal partial class Module1
     }
 
     /// <summary>True when a vertex of the boundary lies inside the outline points[0..last].</summary>
-    internal static unsafe bool fqh(VidLib.PolyLine** boundary, VidLib.Point3d** points, int last)
+    internal static unsafe bool BoundaryVertexInside(VidLib.PolyLine** boundary, VidLib.Point3d** points, int last)
     {
         for (int j = 0; j < (*boundary)->count; j++)
             if (Inside(*points, last + 1, (*boundary)->points + j, false, true) == 1)

@@ -61,7 +61,7 @@ public unsafe class Module1Tests
         fixed (mo* root = &Module1.numFmtRoot)
         {
             Assert.Same(numFmt, Module1.GetTarget(root));
-            Module1.fom();
+            Module1.FreeNumFmtRoot();
             Assert.Equal(0L, *(long*)root);
         }
         Assert.NotSame(numFmt, Common.NumFmt());
@@ -70,7 +70,7 @@ public unsafe class Module1Tests
     [Fact]
     public void TogglePriorityLowersThenRestores()
     {
-        Module1.ben = false;
+        Module1.priorityLowered = false;
         Module1.TogglePriority(0, 0, null);
         Assert.Equal(System.Diagnostics.ProcessPriorityClass.Idle, System.Diagnostics.Process.GetCurrentProcess().PriorityClass);
         Module1.TogglePriority(0, 0, null);
@@ -95,11 +95,11 @@ public unsafe class Module1Tests
     [Fact]
     public void CrashHandlerDepth()
     {
-        int depth = Module1.bxq;
+        int depth = Module1.crashHandlerDepth;
         Module1.EnterCrashHandler(null);
         Module1.EnterCrashHandler(null);
         Module1.LeaveCrashHandler(null);
-        Assert.Equal(depth + 1, Module1.bxq);
+        Assert.Equal(depth + 1, Module1.crashHandlerDepth);
         Module1.LeaveCrashHandler(null);
     }
 
@@ -115,7 +115,7 @@ public unsafe class Module1Tests
         Assert.True(Module1.WaitDialog(&running, 1000));
         Assert.Equal(2, dialog.m_nModalResult);
         dialog.m_nModalResult = -1;
-        Assert.False(Module1.fjh(&running, 20, 0));
+        Assert.False(Module1.WaitForDialogEnd(&running, 20, 0));
 
         VidLib.CDialogThread thread = new VidLib.CDialogThread();
         thread.thread.m_hThread = (System.IntPtr)5;
